@@ -5,8 +5,8 @@ public enum MovieEventType
 }
 
 /// <summary>
-/// The movie that the movie event scene should play, kept across the scene load; the movie scene
-/// reads it and clears it.
+/// The movie that the movie event scene should play, kept across the scene load for that scene to
+/// read.
 /// </summary>
 public static class MovieEventRequest
 {
@@ -24,13 +24,5 @@ public static class MovieEventRequest
         Type = type;
         MovieId = movieId;
         ReturnSceneName = returnSceneName;
-    }
-
-    public static void Clear()
-    {
-        HasRequest = false;
-        Type = MovieEventType.GameOver;
-        MovieId = null;
-        ReturnSceneName = null;
     }
 }

@@ -122,18 +122,12 @@ public class BossConversationController : MonoBehaviour
 
     private GameObject CreateBox(out Text lineText)
     {
+        // Without a Canvas the lines are not shown, but the conversation still waits for them.
         Canvas canvas = FindFirstObjectByType<Canvas>();
         if (canvas == null)
         {
-            GameObject canvasObject = new GameObject("Canvas");
-            canvas = canvasObject.AddComponent<Canvas>();
-            canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-            CanvasScaler scaler = canvasObject.AddComponent<CanvasScaler>();
-            scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-            scaler.referenceResolution = new Vector2(1920f, 1080f);
-            scaler.screenMatchMode = CanvasScaler.ScreenMatchMode.MatchWidthOrHeight;
-            scaler.matchWidthOrHeight = 0.5f;
-            canvasObject.AddComponent<GraphicRaycaster>();
+            lineText = null;
+            return null;
         }
 
         GameObject box = new GameObject("BossConversationBox", typeof(RectTransform));

@@ -29,8 +29,6 @@ public static class JapaneseFontUtility
 
     private static Font legacyFont;
     private static TMP_FontAsset tmpFontAsset;
-    private static Font tmpFontAssetSource;
-    private static Font failedTmpFontAssetSource;
 
     /// <summary>
     /// The font is made on the first call and shared afterwards; size is only the dynamic font's
@@ -57,30 +55,13 @@ public static class JapaneseFontUtility
     }
 
     /// <summary>
-    /// The TMP asset is made once from the shared legacy font. It can still be null where TMP
-    /// cannot build an asset from that font; ApplyTo then leaves texts as they are.
+    /// The TMP asset is made once from the shared legacy font.
     /// </summary>
     public static TMP_FontAsset GetTmpFontAsset(int size)
     {
-        Font font = GetLegacyFont(size);
-        if (tmpFontAsset != null && tmpFontAssetSource == font)
-        {
-            return tmpFontAsset;
-        }
-
-        // One attempt per font, so a failed build is not retried for every text of the scene.
-        if (font == null || failedTmpFontAssetSource == font)
-        {
-            return null;
-        }
-
-        tmpFontAssetSource = font;
-        tmpFontAsset = TMP_FontAsset.CreateFontAsset(font);
         if (tmpFontAsset == null)
         {
-            failedTmpFontAssetSource = font;
-            Debug.LogWarning("Failed to create a TMP font asset from the Japanese font.");
-            return null;
+            tmpFontAsset = TMP_FontAsset.CreateFontAsset(GetLegacyFont(size));
         }
 
         return tmpFontAsset;
@@ -115,46 +96,21 @@ public static class JapaneseFontUtility
         }
     }
 
+    /// <summary>
+    /// The installed Japanese fonts, in the order of preference of the list above.
+    /// </summary>
     private static string[] GetInstalledJapaneseFontNames()
     {
-        string[] installedNames = Font.GetOSInstalledFontNames();
+        List<string> installedNames = new List<string>(Font.GetOSInstalledFontNames() ?? new string[0]);
         List<string> matches = new List<string>();
-        if (installedNames == null)
+        foreach (string fontName in JapaneseFontNames)
         {
-            return matches.ToArray();
-        }
-
-        // Kept in the order of preference, not in the order the OS lists them. Names compare without
-        // case, spaces, hyphens or underscores, and a family's styled names ("Noto Sans CJK JP
-        // Bold", a file name such as "NotoSansJP-Regular") match it too, after its own name.
-        for (int i = 0; i < JapaneseFontNames.Length; i++)
-        {
-            string familyKey = NormalizeFontName(JapaneseFontNames[i]);
-            for (int pass = 0; pass < 2; pass++)
+            if (installedNames.Exists(installed => string.Equals(installed, fontName, System.StringComparison.OrdinalIgnoreCase)))
             {
-                for (int j = 0; j < installedNames.Length; j++)
-                {
-                    string installedName = installedNames[j];
-                    if (string.IsNullOrEmpty(installedName) || matches.Contains(installedName))
-                    {
-                        continue;
-                    }
-
-                    string installedKey = NormalizeFontName(installedName);
-                    bool isMatch = pass == 0 ? installedKey == familyKey : installedKey.StartsWith(familyKey, System.StringComparison.Ordinal);
-                    if (isMatch)
-                    {
-                        matches.Add(installedName);
-                    }
-                }
+                matches.Add(fontName);
             }
         }
 
         return matches.ToArray();
-    }
-
-    private static string NormalizeFontName(string fontName)
-    {
-        return fontName.Replace(" ", string.Empty).Replace("-", string.Empty).Replace("_", string.Empty).ToLowerInvariant();
     }
 }

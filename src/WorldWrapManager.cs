@@ -66,7 +66,7 @@ public class WorldWrapManager : MonoBehaviour
         float minX = worldCenter.x - halfW;
         float minY = worldCenter.y - halfH;
 
-        // Example: world 172.8 wide centred at 0 gives minX -86.4, so x = 90 wraps to -83.2.
+        // Example: world 172.8 wide centred at 0 gives minX -86.4, so x = 90 wraps to -82.8.
         position.x = WrapAxis(position.x, minX, worldSize.x);
         position.y = WrapAxis(position.y, minY, worldSize.y);
 

@@ -48,6 +48,11 @@ public abstract class StageTest : IDisposable
 
     public void Dispose()
     {
+        if (Directory.Exists(SaveFolder))
+        {
+            Directory.Delete(SaveFolder, true);
+        }
+
         Assert.Empty(EngineHost.ScriptErrors);
     }
 }

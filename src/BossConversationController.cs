@@ -13,11 +13,10 @@ public class BossConversationController : MonoBehaviour
     // Filled by the scene, one entry per box; blank entries are skipped.
     public List<string> lines = new List<string>();
 
-    [Header("Box")]
-    public Vector2 boxSize = new Vector2(1400f, 260f);
-    public float boxBottomMargin = 60f;
-    public Color boxColor = new Color(0f, 0f, 0f, 0.8f);
-    public int fontSize = 40;
+    private static readonly Vector2 BoxSize = new Vector2(1400f, 260f);
+    private static readonly Color BoxColor = new Color(0f, 0f, 0f, 0.8f);
+    private const float BoxBottomMargin = 60f;
+    private const int LineFontSize = 40;
 
     public bool IsPlaying { get; private set; }
 
@@ -77,17 +76,16 @@ public class BossConversationController : MonoBehaviour
         Time.timeScale = 0f;
 
         GameObject box = CreateBox(out Text lineText);
-        List<string> shownLines = new List<string>(lines);
-        for (int i = 0; i < shownLines.Count; i++)
+        for (int i = 0; i < lines.Count; i++)
         {
-            if (string.IsNullOrWhiteSpace(shownLines[i]))
+            if (string.IsNullOrWhiteSpace(lines[i]))
             {
                 continue;
             }
 
             if (lineText != null)
             {
-                lineText.text = shownLines[i];
+                lineText.text = lines[i];
             }
 
             // One frame passes before input is read, so the press that closed the previous line
@@ -138,11 +136,11 @@ public class BossConversationController : MonoBehaviour
         boxRect.anchorMin = new Vector2(0.5f, 0f);
         boxRect.anchorMax = new Vector2(0.5f, 0f);
         boxRect.pivot = new Vector2(0.5f, 0f);
-        boxRect.anchoredPosition = new Vector2(0f, boxBottomMargin);
-        boxRect.sizeDelta = boxSize;
+        boxRect.anchoredPosition = new Vector2(0f, BoxBottomMargin);
+        boxRect.sizeDelta = BoxSize;
 
         Image background = box.AddComponent<Image>();
-        background.color = boxColor;
+        background.color = BoxColor;
 
         GameObject textObject = new GameObject("LineText", typeof(RectTransform));
         textObject.transform.SetParent(box.transform, false);
@@ -153,8 +151,8 @@ public class BossConversationController : MonoBehaviour
         textRect.offsetMax = new Vector2(-40f, -28f);
 
         lineText = textObject.AddComponent<Text>();
-        lineText.font = JapaneseFontUtility.GetLegacyFont(fontSize);
-        lineText.fontSize = fontSize;
+        lineText.font = JapaneseFontUtility.GetLegacyFont(LineFontSize);
+        lineText.fontSize = LineFontSize;
         lineText.alignment = TextAnchor.MiddleLeft;
         lineText.color = Color.white;
         lineText.horizontalOverflow = HorizontalWrapMode.Wrap;

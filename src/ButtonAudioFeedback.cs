@@ -68,11 +68,10 @@ public class ButtonAudioFeedback : MonoBehaviour
 
     private void OnButtonClicked()
     {
-        if (!playOnClick || string.IsNullOrWhiteSpace(clickSEKey))
+        // PlaySE ignores an empty key.
+        if (playOnClick)
         {
-            return;
+            AudioManager.Instance.PlaySE(clickSEKey);
         }
-
-        AudioManager.Instance.PlaySE(clickSEKey);
     }
 }

@@ -12,11 +12,6 @@ public class CameraFollow : MonoBehaviour
     private float shakeStrength;
     private Vector3 appliedShakeOffset;
 
-    private void Start()
-    {
-        FindTargetIfMissing();
-    }
-
     private void LateUpdate()
     {
         FindTargetIfMissing();

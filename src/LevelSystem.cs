@@ -24,18 +24,6 @@ public class LevelSystem : MonoBehaviour
     /// </summary>
     public int LevelUpCount { get; private set; }
 
-    /// <summary>
-    /// Set while the cards of a level-up are showing; no further level-up starts until the choice
-    /// completes.
-    /// </summary>
-    private bool isWaitingForChoice;
-
-    /// <summary>
-    /// Set while ProcessLevelUps runs, so a CompleteLevelUpChoice made from inside
-    /// ShowUpgradeChoices hands back to the running loop instead of starting a second one.
-    /// </summary>
-    private bool isProcessingLevelUps;
-
     private void Awake()
     {
         currentLevel = Mathf.Max(1, currentLevel);
@@ -60,7 +48,6 @@ public class LevelSystem : MonoBehaviour
     /// </summary>
     public void CompleteLevelUpChoice()
     {
-        isWaitingForChoice = false;
         ProcessLevelUps();
     }
 
@@ -74,48 +61,31 @@ public class LevelSystem : MonoBehaviour
         return Mathf.Max(1, threshold);
     }
 
+    /// <summary>
+    /// While cards are showing, the next level-up waits for their choice. Where UpgradeManager
+    /// applies a choice at once, its CompleteLevelUpChoice call from inside ShowUpgradeChoices takes
+    /// the next level-up, and the loop here then finds nothing left; each pass pays for its level
+    /// first, so none is lost or doubled.
+    /// </summary>
     private void ProcessLevelUps()
     {
-        if (isProcessingLevelUps)
+        while (CanLevelUp() && !IsShowingChoices())
         {
-            return;
-        }
+            currentExperience -= experienceToNextLevel;
+            currentLevel++;
+            LevelUpCount++;
+            experienceToNextLevel = GetExperienceToNextLevel(currentLevel);
 
-        isProcessingLevelUps = true;
-        try
-        {
-            while (!isWaitingForChoice && CanLevelUp())
+            if (UpgradeManager.Instance != null)
             {
-                currentExperience -= experienceToNextLevel;
-                currentLevel++;
-                LevelUpCount++;
-                experienceToNextLevel = GetExperienceToNextLevel(currentLevel);
-
-                isWaitingForChoice = true;
-                UpgradeManager upgradeManager = UpgradeManager.Instance;
-                try
-                {
-                    if (upgradeManager != null)
-                    {
-                        upgradeManager.ShowUpgradeChoices();
-                    }
-                }
-                finally
-                {
-                    // Only cards left on screen keep the wait. Without them the choice was either
-                    // applied inside ShowUpgradeChoices (which already cleared the wait) or
-                    // skipped, and in both cases nothing would ever complete it.
-                    if (upgradeManager == null || !upgradeManager.IsShowingChoices)
-                    {
-                        isWaitingForChoice = false;
-                    }
-                }
+                UpgradeManager.Instance.ShowUpgradeChoices();
             }
         }
-        finally
-        {
-            isProcessingLevelUps = false;
-        }
+    }
+
+    private bool IsShowingChoices()
+    {
+        return UpgradeManager.Instance != null && UpgradeManager.Instance.IsShowingChoices;
     }
 
     /// <summary>

@@ -64,12 +64,10 @@ public static class PermanentUpgradeData
     }
 
     /// <summary>
-    /// Adds to "PermanentUpgrade.Points" without saving; the caller saves. The total never drops
-    /// below 0.
+    /// Adds to "PermanentUpgrade.Points" without saving; the caller saves.
     /// </summary>
     public static void AddPoints(int points)
     {
-        long total = (long)Mathf.Max(0, SaveDataManager.GetInt(PointsKey, 0)) + points;
-        SaveDataManager.SetInt(PointsKey, (int)System.Math.Clamp(total, 0L, int.MaxValue));
+        SaveDataManager.SetInt(PointsKey, SaveDataManager.GetInt(PointsKey, 0) + points);
     }
 }

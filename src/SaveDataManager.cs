@@ -24,41 +24,21 @@ public static class SaveDataManager
 
     public static int GetInt(string key, int defaultValue)
     {
-        if (string.IsNullOrEmpty(key))
-        {
-            return defaultValue;
-        }
-
         return PlayerPrefs.GetInt(key, defaultValue);
     }
 
     public static void SetInt(string key, int value)
     {
-        if (string.IsNullOrEmpty(key))
-        {
-            return;
-        }
-
         PlayerPrefs.SetInt(key, value);
     }
 
     public static float GetFloat(string key, float defaultValue)
     {
-        if (string.IsNullOrEmpty(key))
-        {
-            return defaultValue;
-        }
-
         return PlayerPrefs.GetFloat(key, defaultValue);
     }
 
     public static void SetFloat(string key, float value)
     {
-        if (string.IsNullOrEmpty(key))
-        {
-            return;
-        }
-
         PlayerPrefs.SetFloat(key, value);
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -463,6 +464,9 @@ public class AudioManager : MonoBehaviour
 
     private IEnumerator FadeOutCurrentBGM(float fadeDuration)
     {
+        // The track stops being the current one as its fade-out begins, so asking for it again
+        // meanwhile starts it anew instead of leaving this fade to stop it.
+        currentBGMClip = null;
         if (bgmSource.isPlaying)
         {
             yield return FadeVolume(bgmSource.volume, 0f, fadeDuration);
@@ -470,7 +474,6 @@ public class AudioManager : MonoBehaviour
 
         bgmSource.Stop();
         bgmSource.clip = null;
-        currentBGMClip = null;
         bgmFadeCoroutine = null;
     }
 
@@ -643,10 +646,11 @@ public class AudioManager : MonoBehaviour
     private string InferButtonClickSE(Button button)
     {
         string buttonName = button != null ? button.gameObject.name.ToLowerInvariant() : string.Empty;
-        // This is a plain substring match, so any name containing "no", such as "Normal" or
-        // "Info", also gets the cancel sound.
+        // "No" counts only as a word of its own, as in "NoButton" or "btn_no", so names such as
+        // "Normal" or "Info" keep the confirm sound.
         if (buttonName.Contains("cancel") || buttonName.Contains("back") ||
-            buttonName.Contains("return") || buttonName.Contains("no"))
+            buttonName.Contains("return") ||
+            (button != null && Regex.IsMatch(button.gameObject.name, "No(?![a-z])|(?<![A-Za-z])no(?![a-z])")))
         {
             return "cancel";
         }

@@ -403,6 +403,10 @@ public class EnemyDBossController : MonoBehaviour
                 summonEntry.maxHealth,
                 summonEntry.experienceOnDeath,
                 summonEntry.dropExperience);
+        }
+
+        if (enemyHealth != null)
+        {
             // Summoned helpers must never end the game when they die, even if their prefab sets
             // this.
             enemyHealth.clearGameOnDeath = false;
@@ -449,9 +453,10 @@ public class EnemyDBossController : MonoBehaviour
 
     private void OnDisable()
     {
-        // A charge coroutine halts when the object is disabled, so ignored collisions, tint, scale
-        // and the chase controller are restored here.
+        // A charge coroutine halts when the object is disabled, so ignored collisions, tint, scale,
+        // the chase controller and the busy flag are restored here.
         EndChargeCollisionIgnore();
+        isBusy = false;
 
         if (spriteRenderer != null)
         {

@@ -177,13 +177,13 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// Builds the tip UI at runtime under the first Canvas found, creating an overlay canvas at
-    /// 1920×1080 reference size if none exists. Uses realtime waits so it still completes if
-    /// timeScale is 0.
+    /// 1920×1080 reference size if none exists or the first is in the world. Uses realtime waits
+    /// so it still completes if timeScale is 0.
     /// </summary>
     private IEnumerator ShowStageStartTutorialRoutine()
     {
         Canvas canvas = FindFirstObjectByType<Canvas>();
-        if (canvas == null)
+        if (canvas == null || canvas.renderMode == RenderMode.WorldSpace)
         {
             GameObject canvasObject = new GameObject("Canvas");
             canvas = canvasObject.AddComponent<Canvas>();

@@ -161,7 +161,11 @@ class MidBossDefeatEffectRunner : MonoBehaviour
         yield return LerpFlashAlpha(0f, 0.2f, 0.03f);
         yield return LerpFlashAlpha(0.2f, 0f, 0.08f);
 
-        image.gameObject.SetActive(false);
+        // The canvas, and the image with it, may be gone by now, e.g. after a scene change.
+        if (image != null)
+        {
+            image.gameObject.SetActive(false);
+        }
     }
 
     IEnumerator LerpFlashAlpha(float from, float to, float duration)
@@ -188,9 +192,10 @@ class MidBossDefeatEffectRunner : MonoBehaviour
         }
 
         // An existing canvas is reused; a new overlay canvas with sorting order 5000 is created
-        // only when none exists.
+        // when none exists or the first one found is in the world, where it would not cover the
+        // screen.
         Canvas canvas = FindFirstObjectByType<Canvas>();
-        if (canvas == null)
+        if (canvas == null || canvas.renderMode == RenderMode.WorldSpace)
         {
             GameObject canvasObject = new GameObject("MidBossFlashCanvas");
             canvas = canvasObject.AddComponent<Canvas>();

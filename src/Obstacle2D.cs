@@ -133,6 +133,9 @@ public class Obstacle2D : MonoBehaviour
 			// Parenting to the same parent keeps ghosts as siblings, so moving or scaling this
 			// obstacle does not carry them along; SyncGhosts places them instead.
 			gameObject.transform.SetParent(base.transform.parent, false);
+			// Ghosts share the obstacle's layer and tag, so collision rules treat them alike.
+			gameObject.layer = base.gameObject.layer;
+			gameObject.tag = base.gameObject.tag;
 
 			Obstacle2D.GhostInstance ghostInstance = new Obstacle2D.GhostInstance
 			{

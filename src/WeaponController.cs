@@ -266,6 +266,11 @@ public class WeaponController : MonoBehaviour
             interval *= fireLevel7AttackIntervalMultiplier;
         }
 
+        if (fireLevel >= 10)
+        {
+            interval = level10AttackInterval;
+        }
+
         // The interval never drops below 0.05s, whatever the inspector values are.
         return Mathf.Max(0.05f, interval);
     }

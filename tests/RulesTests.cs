@@ -28,6 +28,7 @@ public class RulesTests : PlayerJobsTest
     [InlineData(3, new[] { 0f }, 10f, 0.8f)]
     [InlineData(7, new[] { -6f, 6f }, 10f, 0.6f)]
     [InlineData(9, new[] { -6f, 6f }, 12.5f, 0.6f)]
+    [InlineData(10, new[] { -12f, 0f, 12f }, 12.5f, 0.05f)]
     public void Fire_ShotsSpreadSpeedAndIntervalByLevel(int level, float[] angles, float speed, float interval)
     {
         LoadStage();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -210,5 +211,56 @@ public class StageRulesTests : StageTest
         Commands.Wait(0.05f);
         Assert.Equal(paused ? 0f : 1f, Time.timeScale);
         Assert.Null(GameObject.Find("MidBossWhiteFlash"));
+    }
+
+    [Fact]
+    public void BossSummonsNeverEndTheGame_EvenWithoutOverriddenStats()
+    {
+        LoadStage();
+        StopWaves();
+        EnemySpawnEntry enemyA = Find<EnemySpawner>().spawnDatabase.entries.First(e => e.displayName == "Enemy A").CreateRuntimeCopy();
+        enemyA.overrideStats = false;
+        enemyA.prefab.GetComponent<EnemyHealth>().clearGameOnDeath = true;
+        GameObject boss = SpawnEnemy("Enemy D", new Vector2(-20f, 0f));
+        boss.GetComponent<EnemyDBossController>().ConfigureSummonEntry(enemyA);
+        EnemyHealth health = boss.GetComponent<EnemyHealth>();
+        health.TakeDamage(health.MaxHealth / 2f);
+        Commands.Frame();
+
+        GameObject.Find("Enemy A(Clone)").GetComponent<EnemyHealth>().TakeDamage(9999f);
+        Commands.Frame();
+        Assert.False(Game.IsGameOver);
+    }
+
+    [Fact]
+    public void ABossDisabledMidChargeChargesAgainOnceEnabled()
+    {
+        LoadStage();
+        StopWaves();
+        GameObject boss = SpawnEnemy("Enemy D", new Vector2(-40f, 0f));
+        Commands.Wait(5.1f);
+        Assert.Equal(3.36f, boss.transform.localScale.x, 2);
+
+        boss.SetActive(false);
+        boss.SetActive(true);
+        Commands.Wait(5.1f);
+        Assert.Equal(3.36f, boss.transform.localScale.x, 2);
+    }
+
+    [Fact]
+    public void TheTipAndTheFlashGoOnAnOverlayCanvasWhenTheFirstCanvasIsInTheWorld()
+    {
+        StageScene.Load();
+        Find<Canvas>().renderMode = RenderMode.WorldSpace;
+        Commands.Frame();
+        Assert.Equal(RenderMode.ScreenSpaceOverlay, GameObject.Find("TutorialMessageRoot").GetComponentInParent<Canvas>().renderMode);
+
+        StageScene.SetField(Game, "elapsedTime", 420f);
+        Commands.Frame();
+        StopWaves();
+        GameObject.Find("Enemy F(Clone)").GetComponent<EnemyHealth>().TakeDamage(9999f);
+        Commands.Frame();
+        Assert.Equal(RenderMode.ScreenSpaceOverlay, GameObject.Find("MidBossWhiteFlash").GetComponentInParent<Canvas>().renderMode);
+        Commands.Wait(0.3f);
     }
 }

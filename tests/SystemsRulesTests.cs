@@ -78,6 +78,22 @@ public class SystemsRulesTests : StageTest
     }
 
     [Fact]
+    public void TheSameTrackAskedForDuringItsFadeOutKeepsPlaying()
+    {
+        LoadStage();
+        Commands.Wait(0.5f);
+        AudioSource music = Source("BGMSource");
+        AudioManager.Instance.StopBGM(0.5f);
+        Commands.Wait(0.1f);
+        AudioManager.Instance.PlayBGM("stage1", 0.5f);
+        // It fades out the rest of the way, then starts again.
+        Commands.Wait(1.2f);
+        Assert.True(music.isPlaying);
+        Assert.Equal("stage1", music.clip.name);
+        Assert.Equal(AudioManager.DefaultBGMVolume, music.volume, 3);
+    }
+
+    [Fact]
     public void UnknownKeysWarnAndPlayNothing()
     {
         LoadStage();

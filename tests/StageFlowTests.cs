@@ -209,7 +209,7 @@ public class StageFlowTests : StageTest
         LoadStage();
         StopWaves();
         GameObject boss = SpawnEnemy("Enemy D", new Vector2(-20f, 0f));
-        EnemySpawnEntry enemyA = Find<EnemySpawner>().spawnDatabase.entries.First(e => e.displayName == "Enemy A");
+        EnemySpawnEntry enemyA = Entry("Enemy A");
         boss.GetComponent<EnemyDBossController>().ConfigureSummonEntry(enemyA);
         PlayerStats stats = Player.GetComponent<PlayerStats>();
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -218,7 +217,7 @@ public class StageRulesTests : StageTest
     {
         LoadStage();
         StopWaves();
-        EnemySpawnEntry enemyA = Find<EnemySpawner>().spawnDatabase.entries.First(e => e.displayName == "Enemy A").CreateRuntimeCopy();
+        EnemySpawnEntry enemyA = Entry("Enemy A").CreateRuntimeCopy();
         enemyA.overrideStats = false;
         enemyA.prefab.GetComponent<EnemyHealth>().clearGameOnDeath = true;
         GameObject boss = SpawnEnemy("Enemy D", new Vector2(-20f, 0f));

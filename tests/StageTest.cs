@@ -35,12 +35,13 @@ public abstract class StageTest : IDisposable
     /// <summary>Stops the random waves so that a test places its own enemies.</summary>
     protected static void StopWaves() => Find<EnemySpawner>().enabled = false;
 
+    /// <summary>The entry of the stage's spawn table with that name (e.g. "Enemy A").</summary>
+    protected static EnemySpawnEntry Entry(string displayName) =>
+        Find<EnemySpawner>().spawnDatabase.entries.First(e => e.displayName == displayName);
+
     /// <summary>Puts an enemy of the stage's spawn table (e.g. "Enemy A") into the world.</summary>
-    protected static GameObject SpawnEnemy(string displayName, Vector2 position)
-    {
-        EnemySpawnEntry entry = Find<EnemySpawner>().spawnDatabase.entries.First(e => e.displayName == displayName);
-        return UnityEngine.Object.Instantiate(entry.prefab, position, Quaternion.identity);
-    }
+    protected static GameObject SpawnEnemy(string displayName, Vector2 position) =>
+        UnityEngine.Object.Instantiate(Entry(displayName).prefab, position, Quaternion.identity);
 
     protected static int CountActive(string name) =>
         UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)

@@ -1,5 +1,3 @@
-using System;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 [RequireComponent(typeof(Collider2D))]
@@ -29,7 +27,7 @@ public class Obstacle2D : MonoBehaviour
 
 	private Collider2D sourceCollider;
 
-	private Obstacle2D.GhostInstance[] ghosts;
+	private GhostInstance[] ghosts;
 
 	/// <summary>
 	/// Ghosts are built once here and then only toggled and moved, so changing createWrappedCopies
@@ -68,7 +66,7 @@ public class Obstacle2D : MonoBehaviour
 			return;
 		}
 
-		foreach (Obstacle2D.GhostInstance ghostInstance in this.ghosts)
+		foreach (GhostInstance ghostInstance in this.ghosts)
 		{
 			if (ghostInstance != null && ghostInstance.transform != null)
 			{
@@ -100,21 +98,21 @@ public class Obstacle2D : MonoBehaviour
 			this.sourceCollider.isTrigger = false;
 		}
 
-		Rigidbody2D component = base.GetComponent<Rigidbody2D>();
-		if (component != null)
+		Rigidbody2D body = base.GetComponent<Rigidbody2D>();
+		if (body != null)
 		{
-			component.bodyType = RigidbodyType2D.Static;
-			component.gravityScale = 0f;
-			component.linearVelocity = Vector2.zero;
-			component.angularVelocity = 0f;
+			body.bodyType = RigidbodyType2D.Static;
+			body.gravityScale = 0f;
+			body.linearVelocity = Vector2.zero;
+			body.angularVelocity = 0f;
 		}
 
 		// This component places its own ghosts, so a WrapSpriteGhosts on the same object is
 		// disabled to avoid a second set of copies.
-		WrapSpriteGhosts component2 = base.GetComponent<WrapSpriteGhosts>();
-		if (component2 != null)
+		WrapSpriteGhosts spriteGhosts = base.GetComponent<WrapSpriteGhosts>();
+		if (spriteGhosts != null)
 		{
-			component2.enabled = false;
+			spriteGhosts.enabled = false;
 		}
 	}
 
@@ -126,30 +124,30 @@ public class Obstacle2D : MonoBehaviour
 			return;
 		}
 
-		this.ghosts = new Obstacle2D.GhostInstance[GhostDirections.Length];
+		this.ghosts = new GhostInstance[GhostDirections.Length];
 		for (int i = 0; i < GhostDirections.Length; i++)
 		{
-			GameObject gameObject = new GameObject(base.name + "_ObstacleGhost_" + i);
+			GameObject ghostObject = new GameObject(base.name + "_ObstacleGhost_" + i);
 			// Parenting to the same parent keeps ghosts as siblings, so moving or scaling this
 			// obstacle does not carry them along; SyncGhosts places them instead.
-			gameObject.transform.SetParent(base.transform.parent, false);
+			ghostObject.transform.SetParent(base.transform.parent, false);
 			// Ghosts share the obstacle's layer and tag, so collision rules treat them alike.
-			gameObject.layer = base.gameObject.layer;
-			gameObject.tag = base.gameObject.tag;
+			ghostObject.layer = base.gameObject.layer;
+			ghostObject.tag = base.gameObject.tag;
 
-			Obstacle2D.GhostInstance ghostInstance = new Obstacle2D.GhostInstance
+			GhostInstance ghostInstance = new GhostInstance
 			{
-				transform = gameObject.transform
+				transform = ghostObject.transform
 			};
 
 			if (this.sourceRenderer != null)
 			{
-				ghostInstance.spriteRenderer = gameObject.AddComponent<SpriteRenderer>();
+				ghostInstance.spriteRenderer = ghostObject.AddComponent<SpriteRenderer>();
 			}
 
 			if (this.sourceCollider != null)
 			{
-				ghostInstance.collider = this.CreateMatchingCollider(gameObject, this.sourceCollider);
+				ghostInstance.collider = this.CreateMatchingCollider(ghostObject, this.sourceCollider);
 			}
 
 			this.ghosts[i] = ghostInstance;
@@ -253,7 +251,7 @@ public class Obstacle2D : MonoBehaviour
 
 		for (int i = 0; i < this.ghosts.Length; i++)
 		{
-			Obstacle2D.GhostInstance ghostInstance = this.ghosts[i];
+			GhostInstance ghostInstance = this.ghosts[i];
 
 			if (ghostInstance == null || ghostInstance.transform == null)
 			{
@@ -299,7 +297,7 @@ public class Obstacle2D : MonoBehaviour
 			return;
 		}
 
-		foreach (Obstacle2D.GhostInstance ghostInstance in this.ghosts)
+		foreach (GhostInstance ghostInstance in this.ghosts)
 		{
 			if (ghostInstance != null && ghostInstance.transform != null)
 			{

@@ -147,13 +147,13 @@ public class EnemyDBossController : MonoBehaviour
         // Target and direction are locked before the windup, so the boss charges to where the
         // player stood when the charge began.
         Vector2 targetPosition = player != null ? (Vector2)player.position : rb.position;
-        Vector2 directionToTarget = GetDeltaToTarget(targetPosition);
+        Vector2 deltaToTarget = GetDeltaToTarget(targetPosition);
         // If the boss sits on the target, fall back to a fixed direction instead of normalising a
         // near-zero vector.
-        Vector2 chargeDirection = directionToTarget.sqrMagnitude > 0.001f
-            ? directionToTarget.normalized
+        Vector2 chargeDirection = deltaToTarget.sqrMagnitude > 0.001f
+            ? deltaToTarget.normalized
             : Vector2.right;
-        float chargeDistance = directionToTarget.magnitude;
+        float chargeDistance = deltaToTarget.magnitude;
 
         if (enemyController != null)
         {
@@ -325,11 +325,11 @@ public class EnemyDBossController : MonoBehaviour
         while (movedDistance < distance)
         {
             // Movement advances once per physics step, matching the WaitForFixedUpdate below.
-            float remainingStep = chargeSpeed * Time.fixedDeltaTime;
-            movedDistance += remainingStep;
+            float stepDistance = chargeSpeed * Time.fixedDeltaTime;
+            movedDistance += stepDistance;
             // The last step is clipped to what remains: distance 1.0 with steps of 0.28 moves 0.28
             // three times and then 0.16, so the charge stops on the locked target point.
-            Vector2 nextPosition = rb.position + direction * Mathf.Min(remainingStep, Mathf.Max(0f, distance - movedDistance + remainingStep));
+            Vector2 nextPosition = rb.position + direction * Mathf.Min(stepDistance, Mathf.Max(0f, distance - movedDistance + stepDistance));
 
             if (WorldWrapManager.Instance != null)
             {

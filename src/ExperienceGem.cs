@@ -185,7 +185,7 @@ public class ExperienceGem : MonoBehaviour
 			return false;
 		}
 
-		float sqrDistance = this.GetDeltaToPlayer().sqrMagnitude;
+		float sqrDistance = this.GetDeltaFromPlayerToGem().sqrMagnitude;
 		return sqrDistance <= radius * radius;
 	}
 
@@ -198,7 +198,7 @@ public class ExperienceGem : MonoBehaviour
 	/// <summary>
 	/// Points from player to gem; only its length is used, so the direction does not matter here.
 	/// </summary>
-	private Vector2 GetDeltaToPlayer()
+	private Vector2 GetDeltaFromPlayerToGem()
 	{
 		if (WorldWrapManager.Instance != null)
 		{

@@ -311,7 +311,7 @@ public class GameManager : MonoBehaviour
         AwardPermanentUpgradePoints(false);
         // Freezes gameplay; all result animation below runs on unscaled time for this reason.
         Time.timeScale = 0f;
-    AudioManager.Instance.StopAllLoopSE();
+        AudioManager.Instance.StopAllLoopSE();
         AudioManager.Instance.StopVoice();
         if (gameOverPanel != null)
         {
@@ -332,7 +332,7 @@ public class GameManager : MonoBehaviour
         stageEndedWithClear = true;
         AwardPermanentUpgradePoints(true);
         Time.timeScale = 0f;
-    AudioManager.Instance.StopAllLoopSE();
+        AudioManager.Instance.StopAllLoopSE();
         AudioManager.Instance.StopVoice();
         AudioManager.Instance.PlayBGM("crear", 0.8f);
         if (clearPanel != null)
@@ -881,7 +881,7 @@ public class GameManager : MonoBehaviour
             yield break;
         }
 
-        text.text = label + (showPlus ? "0" : "0");
+        text.text = label + "0";
         text.gameObject.SetActive(true);
         CanvasGroup canvasGroup = GetOrCreateCanvasGroup(text.gameObject);
         canvasGroup.alpha = 0f;

@@ -30,11 +30,8 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool mute { get; set; }
-        public float spatialBlend { get; set; }
         public float time { get; set; }
 
         /// <summary>True from Play() until Stop() (or Pause()), while the object is active and the source enabled.</summary>
@@ -55,7 +52,6 @@ namespace UnityEngine
         }
 
         public void Pause() => paused = true;
-        public void UnPause() => paused = false;
 
         /// <summary>Plays a clip over whatever plays now; isPlaying does not change.</summary>
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);

@@ -83,6 +83,5 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines() => Coroutine.StopAll(this);
     }
 }

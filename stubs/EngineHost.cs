@@ -35,7 +35,6 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) => Input.Press(key);
 
         /// <summary>Presses a mouse button for the next frame (GetMouseButtonDown).</summary>
-        public static void PressMouseButton(int button) => Input.Press(KeyCode.Mouse0 + button);
 
         /// <summary>
         /// Called with the scene's name when SceneManager.LoadScene takes effect, after the old

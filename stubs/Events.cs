@@ -20,7 +20,6 @@ namespace UnityEngine.Events
             if (call != null) listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call) => listeners.RemoveAll(l => l == call);
         public void RemoveAllListeners() => listeners.Clear();
 
         public void Invoke()

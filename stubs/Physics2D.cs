@@ -15,8 +15,6 @@ namespace UnityEngine
         public PhysicsMaterial2D() { }
         public PhysicsMaterial2D(string name) { this.name = name; }
 
-        public float friction { get; set; } = 0.4f;
-        public float bounciness { get; set; }
     }
 
     public sealed class Rigidbody2D : Component
@@ -178,7 +176,6 @@ namespace UnityEngine
         public Collider2D collider { get; }
         public Collider2D otherCollider { get; }
         public Rigidbody2D rigidbody => collider.attachedRigidbody;
-        public Rigidbody2D otherRigidbody => otherCollider.attachedRigidbody;
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
         public Transform transform => gameObject.transform;
     }

@@ -1,7 +1,6 @@
 // Stand-in of the Unity engine: renderers, sprites, textures, materials, Animator, Gizmos and Camera.
 // They only hold values: nothing is drawn.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -81,7 +80,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Material sharedMaterial { get; set; }
 
         public Material material
@@ -141,10 +139,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-
-        public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
+        public void SetBool(string name, bool value) { }
     }
 
     /// <summary>Editor drawing aids: no-ops here.</summary>
@@ -152,15 +147,11 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
 
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
     public class Camera : Behaviour
     {
-        public bool orthographic { get; set; } = true;
-        public float orthographicSize { get; set; } = 5f;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 
         /// <summary>The first enabled camera of an active object tagged "MainCamera", or null.</summary>

@@ -34,7 +34,6 @@ namespace TMPro
         private static TMP_FontAsset defaultAsset;
 
         public Font sourceFontFile { get; private set; }
-        public List<TMP_FontAsset> fallbackFontAssetTable { get; set; } = new List<TMP_FontAsset>();
 
         /// <summary>The asset a new text starts with (TMP's default "LiberationSans SDF").</summary>
         internal static TMP_FontAsset Default => defaultAsset != null
@@ -67,8 +66,6 @@ namespace TMPro
         }
 
         public float fontSize { get; set; } = 36f;
-        public float fontSizeMin { get; set; } = 18f;
-        public float fontSizeMax { get; set; } = 72f;
         public bool enableAutoSizing { get; set; }
         public FontStyles fontStyle { get; set; } = FontStyles.Normal;
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;

@@ -12,7 +12,6 @@ namespace UnityEngine
         private Vector3 localScl = Vector3.one;
 
         public Vector3 localPosition { get => localPos; set => localPos = value; }
-        public Quaternion localRotation { get => localRot; set => localRot = value; }
         public Vector3 localScale { get => localScl; set => localScl = value; }
 
         public Vector3 position
@@ -59,12 +58,6 @@ namespace UnityEngine
             pos = pp + pr * Vector3.Scale(ps, localPos);
             rot = pr * localRot;
             scale = Vector3.Scale(ps, localScl);
-        }
-
-        public Vector3 TransformPoint(Vector3 point)
-        {
-            World(out Vector3 p, out Quaternion r, out Vector3 s);
-            return p + r * Vector3.Scale(s, point);
         }
 
         public Vector3 InverseTransformPoint(Vector3 point)
